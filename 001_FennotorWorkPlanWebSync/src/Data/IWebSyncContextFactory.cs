@@ -1,0 +1,7 @@
+namespace Fennotor.WorkPlan.WebSync.Data
+{
+    public interface IWebSyncContextFactory
+    {
+        WorkPlanWebSyncContext CreateWebSyncContext();
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Fennotor.WorkPlan.Data.EFModels.WorkPlan
+{
+    [Table("ApprovalRemarks")]
+    public class ApprovalRemark
+    {
+        public int Id { get; set; }
+        public int RowId { get; set; }
+        public string Message { get; set; }
+        public int? CreatedByEmployeeRef { get; set; }
+        public DateTime CreatedDateTime { get; set; }
+        public DateTime? FromTime { get; set; }
+        public DateTime? ToTime { get; set; }
+        public DateTime LastEdit { get; set; }
+        public int? HandledByUserId { get; set; }
+        public string HandledByUserName { get; set; }
+    }
+}

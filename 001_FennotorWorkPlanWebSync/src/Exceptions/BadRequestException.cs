@@ -1,0 +1,11 @@
+using System;
+
+namespace Fennotor.WorkPlan.WebSync.Exceptions
+{
+    public class BadRequestException : Exception
+    {
+        public BadRequestException(string message) : base(message)
+        {
+        }
+    }
+}

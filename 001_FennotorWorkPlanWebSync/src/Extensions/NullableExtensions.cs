@@ -1,0 +1,10 @@
+namespace Fennotor.WorkPlan.WebSync.Extensions
+{
+    public static class NullableExtensions
+    {
+        public static int? ZeroBeGone(this int? value)
+        {
+            return value == 0 ? null : value;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Fennotor.WorkPlan.WebSync
+{
+    public interface ICancellationToken
+    {
+        bool IsCancellationRequested { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Fennotor.WorkPlan.WebSync
+{
+    public interface ISyncHandler
+    {
+        void Sync(ISyncHandlerStatusReporter statusReporter);
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Fennotor.WorkPlan.WebSync
+{
+    public interface ISyncHandlerStatusReporter : IDisposable
+    {
+        void ReportSuccess();
+        void ReportFailure();
+    }
+}
