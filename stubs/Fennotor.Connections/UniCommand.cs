@@ -46,7 +46,10 @@ namespace Fennotor.Connections
             set
             {
                 connection = (UniConnection)value;
-                inner.Connection = connection?.Inner;
+                if (connection != null)
+                {
+                    inner.Connection = connection.Inner;
+                }
             }
         }
 

@@ -23,6 +23,7 @@ namespace Fennotor.Connections
         public UniConnection(string connectionString, IReadOnlyDictionary<string, string> dbAliases)
         {
             Inner = new MySqlConnection(connectionString);
+            Inner.StateChange += (sender, e) => OnStateChange(e);
             DbAliases = dbAliases;
         }
 
