@@ -90,7 +90,8 @@ namespace WebApi
             }
 
             Console.WriteLine($"{DateTime.UtcNow:o} {request.HttpMethod} {request.Url.PathAndQuery} {reply.status}");
-            byte[] bytes = Encoding.UTF8.GetBytes(reply.answer);
+            // Errors come as a JSON object with a message, as web APIs answer them.
+            byte[] bytes = Encoding.UTF8.GetBytes(reply.status == 200 ? reply.answer : JsonConvert.SerializeObject(new { Message = reply.answer }));
             context.Response.StatusCode = reply.status;
             context.Response.ContentType = "application/json";
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);

@@ -1,0 +1,138 @@
+using System;
+using Fennotor.WorkPlan.WebSync.Exceptions;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static Fennotor.WorkPlan.WebSync.Tests.StandIns;
+
+namespace Fennotor.WorkPlan.WebSync.Tests
+{
+    public class SyncJobTests
+    {
+        public SyncJobTests()
+        {
+            Reset();
+        }
+
+        [Theory]
+        [InlineData("customers", "c..DEBITOR", "INSERT INTO c..c_Name VALUES (1, 'Acme'), (2, 'Acme AS'); INSERT INTO c..DEBITOR VALUES (10, 1)",
+            "UPDATE c..DEBITOR SET NameID = 2", "{'No': 10, 'Name': 'Acme AS'}")]
+        [InlineData("employees", "c..tl_Employee", "INSERT INTO c..c_Name VALUES (1, 'Kari'), (2, 'Kari N'); INSERT INTO c..tl_Employee VALUES (10, 1); INSERT INTO y..LN_EmployeeDetails VALUES (10)",
+            "UPDATE c..tl_Employee SET NameID = 2", "{'No': 10, 'Name': 'Kari N'}")]
+        [InlineData("houractivities", "t..Activities", "INSERT INTO t..Activities VALUES (10, 'Work', 1)",
+            "UPDATE t..Activities SET WorkPlanWeb_IsVisible = 0", "{'No': 10, 'Name': 'Work', 'IsVisible': false}")]
+        [InlineData("orders", "c..ORDRE", "INSERT INTO c..ORDRE VALUES (10, 'Paint', 'Acme')",
+            "UPDATE c..ORDRE SET Kommentarer = 'Paint walls'", "{'No': 10, 'Description': 'Paint walls', 'CustomerName': 'Acme'}")]
+        public void RecordsArePostedAndDeleted(string resource, string table, string insert, string update, string posted)
+        {
+            Sql(insert);
+            Sync();
+            Assert.True(WebStandIn.Records.ContainsKey(resource + "/10"));
+            Sql(update);
+            Sync();
+            Assert.Equal(JObject.Parse(posted).ToString(), WebStandIn.Records[resource + "/10"].ToString());
+            Sql("DELETE FROM " + table);
+            Sync();
+
+            Assert.Empty(WebStandIn.Records);
+            Assert.Equal("1|1|1", Statuses(table.Replace("..", "..dbo_") + "_Changes"));
+        }
+
+        [Fact]
+        public void WorkPlansArePostedUnlessTheyReferToUnknownRecords()
+        {
+            Sql("INSERT INTO c..ORDRE VALUES (5, 'Paint', 'Acme'); INSERT INTO c..tl_Employee VALUES (7, 1); INSERT INTO t..Activities VALUES (3, 'Work', 1);" +
+                "INSERT INTO t.WorkPlan.WorkPlans (Id, OrderRef, EmployeeRef, HourActivityRef, CustomerRef) VALUES (1, 5, 7, 3, 0), (2, 6, 8, 4, 9)");
+            Sync();
+
+            Assert.Equal(JTokenType.Null, WebStandIn.Records["workplans/1"]["CustomerRef"].Type);
+            Assert.False(WebStandIn.Records.ContainsKey("workplans/2"));
+            Assert.Equal("1|-3 Invalid employee: 8, Invalid order: 6, Invalid houractivity: 4, Invalid customer: 9", Statuses("t..WorkPlan_WorkPlans_Changes"));
+        }
+
+        [Fact]
+        public void WorkAssignmentsWithinTwoMonthsArePostedOrFailWithTheWebsReason()
+        {
+            Sql("INSERT INTO t.WorkPlan.WorkPlans (Id) VALUES (1); INSERT INTO t.WorkPlan.Approval (RowId, IsConfirmed) VALUES (1, 1);" +
+                "INSERT INTO t.WorkPlan.Rows (Id, WorkPlanRef, Date) VALUES (1, 1, NOW()), (2, 9, NOW()), (3, 1, NOW() - INTERVAL 3 MONTH)");
+            Sync();
+
+            Assert.True((bool)WebStandIn.Records["workassignments/1"]["IsConfirmed"]);
+            Assert.Equal("1|-1 400 Bad Request: {\"Message\":\"Unknown work plan: 9\"}|0", Statuses("t..WorkPlan_Rows_Changes"));
+        }
+
+        [Fact]
+        public void ApprovalChangesFromTheWebAreAppliedOnce()
+        {
+            Sql("INSERT INTO t.WorkPlan.Approval (RowId, IsApproved) VALUES (1, 0)");
+            AddOverHttp("approvalchanges", new { RowId = 1, ColumnName = "IsApproved", NewValue = "1" });
+            Sync();
+            Assert.True(Query<bool>("SELECT IsApproved FROM t.WorkPlan.Approval"));
+            Assert.Equal((DateTime)WebStandIn.ApprovalChanges[0]["ChangedDateTime"], Tracker.GetLastSynced("ApprovalChanges"));
+
+            Sql("UPDATE t.WorkPlan.Approval SET IsApproved = 0");
+            Sync();
+            Assert.False(Query<bool>("SELECT IsApproved FROM t.WorkPlan.Approval"));
+        }
+
+        [Fact]
+        public void WebRemarksBecomeApprovalRemarksLinkedToTheirWebId()
+        {
+            Sql("INSERT INTO t.WorkPlan.ApprovalRemarks (RowId, CreatedDateTime, LastEdit) VALUES (1, NOW(), NOW())");
+            AddOverHttp("remarks", new { RowId = 4, Message = "Too long" });
+            AddOverHttp("remarks", new { RowId = 5, Message = "Lunch" });
+            Sync();
+
+            Assert.Equal("2>1 4 Too long|3>2 5 Lunch", Query<string>("SELECT GROUP_CONCAT(r.Id, '>', l.ApprovalRemarkNextId, ' ', r.RowId, ' ', r.Message ORDER BY r.Id SEPARATOR '|')" +
+                " FROM t..ApprovalRemarks AS r JOIN t..SyncApprovalRemarksLinks AS l ON l.ApprovalRemarkId = r.Id"));
+            Assert.Equal((DateTime)WebStandIn.Remarks[1]["CreatedDateTime"], Tracker.GetLastSynced("Remarks"));
+        }
+
+        [Fact]
+        public void AHandledRemarkIsPostedToItsWebId()
+        {
+            Sql("INSERT INTO t.WorkPlan.ApprovalRemarks (RowId, CreatedDateTime, LastEdit) VALUES (1, NOW(), NOW())");
+            AddOverHttp("remarks", new { RowId = 4, Message = "Too long" });
+            Sync();
+            Sql("UPDATE t.WorkPlan.ApprovalRemarks SET HandledByUserId = 3, HandledByUserName = 'Ola' WHERE Id = 2");
+            Sync();
+
+            Assert.Equal("3 Ola", $"{WebStandIn.Remarks[0]["HandledByUserId"]} {WebStandIn.Remarks[0]["HandledByUserName"]}");
+        }
+
+        [Fact]
+        public void AHandledRemarkWithoutALinkStopsThatHandler()
+        {
+            Sql("INSERT INTO t.WorkPlan.ApprovalRemarks (RowId, CreatedDateTime, LastEdit) VALUES (1, NOW(), NOW()); UPDATE t.WorkPlan.ApprovalRemarks SET HandledByUserId = 3");
+
+            var error = Assert.Throws<AggregateException>(() => Sync());
+            Assert.Equal("External ID mapping not found for ApprovalRemark with ID 1.", error.InnerException.Message);
+        }
+
+        [Fact]
+        public void AWrongApiKeyFailsTheChangesAndStopsTheHandlersThatFetch()
+        {
+            Sql("INSERT INTO c..ORDRE VALUES (10, 'Paint', 'Acme')");
+
+            var error = Assert.Throws<AggregateException>(() => Sync(apiKey: "wrong"));
+            Assert.Contains("401 Unauthorized: {\"Message\":\"Wrong API key.\"}", error.InnerException.Message);
+            Assert.StartsWith("-1 System.Exception: Received 401 Unauthorized", Statuses("c..dbo_ORDRE_Changes"));
+        }
+
+        [Fact]
+        public void AnApiThatDoesNotListenIsATransportError()
+        {
+            var error = Assert.Throws<AggregateException>(() => Sync(apiUrl: "http://127.0.0.1:5089/"));
+            Assert.IsType<TransportErrorException>(error.InnerException);
+        }
+
+        [Fact]
+        public void ACancelledRunDoesNothing()
+        {
+            Sql("INSERT INTO c..ORDRE VALUES (10, 'Paint', 'Acme')");
+            Sync(cancelled: true);
+
+            Assert.Empty(WebStandIn.Records);
+            Assert.Equal("0", Statuses("c..dbo_ORDRE_Changes"));
+        }
+    }
+}
