@@ -11,7 +11,7 @@ mariadb-admin --socket="$sock" ping >/dev/null 2>&1 && exit 0
 new=
 if [ ! -d "$data/mysql" ]; then
   mkdir -p "$data"
-  mariadb-install-db --user=root --datadir="$data" >"$data/install.log"
+  mariadb-install-db --user=root --datadir="$data" >"$data/install.log" 2>&1
   new=1
 fi
 mariadbd --defaults-file="$here/mariadb.cnf" --user=root --datadir="$data" --socket="$sock" \
