@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
+using System.Threading.Tasks;
 using Fennotor.WorkPlan.WebSync.Configuration;
 using Fennotor.WorkPlan.WebSync.Configuration.Extensions;
 using Fennotor.WorkPlan.WebSync.Configuration.Utils;
@@ -49,11 +49,11 @@ namespace Fennotor.WorkPlan.WebSync.Tests
         }
 
         [Fact]
-        public void HandlersRunAfterTheHandlersTheyDependOn()
+        public async Task HandlersRunAfterTheHandlersTheyDependOn()
         {
             var order = new List<Type>();
-            new SyncHandlerAsyncRunner(type => new Recorder(() => order.Add(type)), new SyncStatusTracker())
-                .RunHandlers(SyncManager.SupportedSyncHandlerTypes).Wait();
+            await new SyncHandlerAsyncRunner(type => new Recorder(() => order.Add(type)), new SyncStatusTracker())
+                .RunHandlers(SyncManager.SupportedSyncHandlerTypes);
 
             Assert.Equal(9, order.Count);
             foreach (Type handler in order)
@@ -66,10 +66,10 @@ namespace Fennotor.WorkPlan.WebSync.Tests
         }
 
         [Fact]
-        public void ACircularDependencyIsRefused()
+        public async Task ACircularDependencyIsRefused()
         {
             var runner = new SyncHandlerAsyncRunner(type => new Recorder(() => { }), new SyncStatusTracker());
-            var error = Assert.Throws<Exception>(() => runner.RunHandlers(new[] { typeof(CircularA) }).GetAwaiter().GetResult());
+            var error = await Assert.ThrowsAsync<Exception>(() => runner.RunHandlers(new[] { typeof(CircularA) }));
             Assert.Equal("Circular dependency detected on CircularA!", error.Message);
         }
 
