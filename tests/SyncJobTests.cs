@@ -40,11 +40,11 @@ namespace Fennotor.WorkPlan.WebSync.Tests
         [Fact]
         public void WorkPlansArePostedUnlessTheyReferToUnknownRecords()
         {
-            Sql("INSERT INTO c..ORDRE VALUES (5, 'Paint', 'Acme'); INSERT INTO c..tl_Employee VALUES (7, 1); INSERT INTO t..Activities VALUES (3, 'Work', 1);" +
-                "INSERT INTO t.WorkPlan.WorkPlans (Id, OrderRef, EmployeeRef, HourActivityRef, CustomerRef) VALUES (1, 5, 7, 3, 0), (2, 6, 8, 4, 9)");
+            Sql("INSERT INTO c..tl_Employee VALUES (7, 1); INSERT INTO t..Activities VALUES (3, 'Work', 1);" +
+                "INSERT INTO t.WorkPlan.WorkPlans (Id, OrderRef, EmployeeRef, HourActivityRef, CustomerRef) VALUES (1, 0, 7, 3, 0), (2, 6, 8, 4, 9)");
             Sync();
 
-            Assert.Equal(JTokenType.Null, WebStandIn.Records["workplans/1"]["CustomerRef"].Type);
+            Assert.Equal(JTokenType.Null, WebStandIn.Records["workplans/1"]["OrderRef"].Type);
             Assert.False(WebStandIn.Records.ContainsKey("workplans/2"));
             Assert.Equal("1|-3 Invalid employee: 8, Invalid order: 6, Invalid houractivity: 4, Invalid customer: 9", Statuses("t..WorkPlan_WorkPlans_Changes"));
         }
