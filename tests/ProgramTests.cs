@@ -44,10 +44,10 @@ namespace Fennotor.WorkPlan.WebSync.Tests
                 bool stoppedItself = false;
                 Task service = new ServiceBootstrapper().Start(cancellation.Token, isRunning, () => stoppedItself = true);
                 Thread.Sleep(3000);
-                Assert.Empty(WebStandIn.Records);
+                Assert.Equal("0", Statuses("c..dbo_ORDRE_Changes"));
 
                 isRunning.Set();
-                for (int i = 0; i < 100 && !WebStandIn.Records.ContainsKey("orders/10"); i++)
+                for (int i = 0; i < 100 && Statuses("c..dbo_ORDRE_Changes") != "1"; i++)
                 {
                     Thread.Sleep(100);
                 }
