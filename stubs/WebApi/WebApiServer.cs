@@ -115,7 +115,8 @@ namespace WebApi
                 {
                     entry["Id"] = Remarks.Count + 1;
                 }
-                // Whole milliseconds: the stand-in database keeps the sync tracker's times to microseconds.
+                // Whole milliseconds: the sync tracker's column keeps microseconds, and a finer time would make the
+                // entry newer than the since it stored, so it would come back on the next run.
                 entry[timeName] = new DateTime(DateTime.UtcNow.Ticks / 10000 * 10000, DateTimeKind.Utc);
                 entries.Add(entry);
                 return (200, entry.ToString());
