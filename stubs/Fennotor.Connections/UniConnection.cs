@@ -76,6 +76,11 @@ namespace Fennotor.Connections
             return new UniTransaction(this, isolationLevel == IsolationLevel.Unspecified ? Inner.BeginTransaction() : Inner.BeginTransaction(isolationLevel));
         }
 
+        public override void EnlistTransaction(System.Transactions.Transaction transaction)
+        {
+            Inner.EnlistTransaction(transaction);
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing)
@@ -108,6 +113,18 @@ namespace Fennotor.Connections
         public override void Rollback()
         {
             Inner.Rollback();
+        }
+
+        /// <summary>
+        /// Rolls back what is not committed, as EF expects of a transaction it disposes after a failed save.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                Inner.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }
