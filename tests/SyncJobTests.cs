@@ -52,11 +52,11 @@ namespace Fennotor.WorkPlan.WebSync.Tests
         [Fact]
         public void WorkAssignmentsWithinTwoMonthsArePostedOrFailWithTheWebsReason()
         {
-            Sql("INSERT INTO t.WorkPlan.WorkPlans (Id) VALUES (1); INSERT INTO t.WorkPlan.Approval (RowId, IsConfirmed) VALUES (1, 1);" +
+            Sql("INSERT INTO t.WorkPlan.WorkPlans (Id) VALUES (1); INSERT INTO t.WorkPlan.Approval (RowId, IsConfirmed, ConfirmedByUserId) VALUES (1, 1, 5);" +
                 "INSERT INTO t.WorkPlan.Rows (Id, WorkPlanRef, Date) VALUES (1, 1, NOW()), (2, 9, NOW()), (3, 1, NOW() - INTERVAL 3 MONTH)");
             Sync();
 
-            Assert.True((bool)WebStandIn.Records["workassignments/1"]["IsConfirmed"]);
+            Assert.Equal("True 5", $"{WebStandIn.Records["workassignments/1"]["IsConfirmed"]} {WebStandIn.Records["workassignments/1"]["ConfirmedByUserId"]}");
             Assert.Equal("1|-1 400 Bad Request: {\"Message\":\"Unknown work plan: 9\"}|0", Statuses("t..WorkPlan_Rows_Changes"));
         }
 

@@ -15,6 +15,7 @@ namespace Fennotor.WorkPlan.Web.Sync.ApiModels
         public string Description { get; set; }
         public bool? IsConfirmed { get; set; }
         public DateTime? ConfirmationDateTime { get; set; }
+        public int? ConfirmedByUserId { get; set; }
         public bool? IsApproved { get; set; }
         public int? EmployeeApprovalStatus { get; set; }
         public int? CompanyApprovalStatus { get; set; }

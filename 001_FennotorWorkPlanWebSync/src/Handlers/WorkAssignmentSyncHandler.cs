@@ -22,7 +22,7 @@ SELECT wpr.Id AS RowId,
     wpr.Description,
     a.IsConfirmed,
     a.ConfirmationDate AS ConfirmationDateTime,
-    NULLIF(a.ConfirmedByUserId,0),
+    NULLIF(a.ConfirmedByUserId,0) AS ConfirmedByUserId,
     a.IsApproved,
     a.EmployeeApprovalStatus,
     a.CompanyApprovalStatus
