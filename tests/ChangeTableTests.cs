@@ -47,8 +47,9 @@ namespace Fennotor.WorkPlan.WebSync.Tests
             Sql("UPDATE c..dbo_DEBITOR_Changes SET SyncDate = UTC_TIMESTAMP() - INTERVAL 11 MINUTE WHERE Id = 5");
 
             Assert.Equal("1|-1 down|-3 bad|-2|-2", Statuses("c..dbo_DEBITOR_Changes"));
-            // Failed changes and locks older than ten minutes come back.
+            // Failed changes and locks older than ten minutes come back, and such a lock can be taken again.
             Assert.Equal(new[] { 2, 5 }, customers.GetChangedIds().Select(c => c.AffectedId));
+            Assert.NotNull(customers.GetLock(5));
         }
     }
 }

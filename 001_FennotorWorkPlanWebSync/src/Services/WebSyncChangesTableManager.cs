@@ -85,7 +85,7 @@ WHERE {string.Join(" AND ", whereConditions)};
                 db.Open();
                 db.ChangeDatabase(database);
 
-                int updated = db.Execute($@"UPDATE [WorkPlanWebSync].[{syncChangesTable}] SET SyncStatus = -2, SyncDate = GETUTCDATE() WHERE Id = @Id AND SyncStatus <> -2;", new { Id = changeId });
+                int updated = db.Execute($@"UPDATE [WorkPlanWebSync].[{syncChangesTable}] SET SyncStatus = -2, SyncDate = GETUTCDATE() WHERE Id = @Id AND (SyncStatus <> -2 OR DATEDIFF(minute, SyncDate, GETUTCDATE()) > 10);", new { Id = changeId });
                 if (updated == 0)
                 {
                     return null;
