@@ -111,11 +111,12 @@ namespace Fennotor.WorkPlan.WebSync.Tests
         [Fact]
         public void AWrongApiKeyFailsTheChangesAndStopsTheHandlersThatFetch()
         {
-            Sql("INSERT INTO c..ORDRE VALUES (10, 'Paint', 'Acme')");
+            Sql("INSERT INTO c..ORDRE VALUES (10, 'Paint', 'Acme'), (11, 'Wash', 'Acme'); DELETE FROM c..ORDRE WHERE Ordrenr = 11");
 
             var error = Assert.Throws<AggregateException>(() => Sync(apiKey: "wrong"));
             Assert.Contains("401 Unauthorized: {\"Message\":\"Wrong API key.\"}", error.InnerException.Message);
             Assert.StartsWith("-1 System.Exception: Received 401 Unauthorized", Statuses("c..dbo_ORDRE_Changes"));
+            Assert.EndsWith("|-1 401 Unauthorized: {\"Message\":\"Wrong API key.\"}", Statuses("c..dbo_ORDRE_Changes"));
         }
 
         [Fact]

@@ -60,6 +60,7 @@ namespace Fennotor.WorkPlan.WebSync.Services
                 }
 
                 statusText = response.GetStatusText();
+                // A record the web does not hold answers 404: it is gone, as the delete asks.
                 return response.ResponseStatus == ResponseStatus.Completed && response.StatusCode == HttpStatusCode.OK;
             }
 
@@ -69,7 +70,8 @@ namespace Fennotor.WorkPlan.WebSync.Services
                 var response = rest.Execute(request);
 
                 statusText = response.GetStatusText();
-                return response.ResponseStatus == ResponseStatus.Completed;
+                // A record the web does not hold answers 404: it is gone, as the delete asks.
+                return response.ResponseStatus == ResponseStatus.Completed && (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.NotFound);
             }
         }
     }
