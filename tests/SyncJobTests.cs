@@ -88,24 +88,33 @@ namespace Fennotor.WorkPlan.WebSync.Tests
         }
 
         [Fact]
-        public void AHandledRemarkIsPostedToItsWebId()
+        public void ARemarkWhoseLinkFailsIsNotKeptAndComesBackWithTheRemarksAfterIt()
         {
-            Sql("INSERT INTO t.WorkPlan.ApprovalRemarks (RowId, CreatedDateTime, LastEdit) VALUES (1, NOW(), NOW())");
+            // A leftover link holds the local id that the first remark gets.
+            Sql("INSERT INTO t..SyncApprovalRemarksLinks VALUES (1, 99)");
             AddOverHttp("remarks", new { RowId = 4, Message = "Too long" });
+            AddOverHttp("remarks", new { RowId = 5, Message = "Lunch" });
             Sync();
-            Sql("UPDATE t.WorkPlan.ApprovalRemarks SET HandledByUserId = 3, HandledByUserName = 'Ola' WHERE Id = 2");
-            Sync();
+            Assert.Equal(0, Query<int>("SELECT COUNT(*) FROM t..ApprovalRemarks"));
 
-            Assert.Equal("3 Ola", $"{WebStandIn.Remarks[0]["HandledByUserId"]} {WebStandIn.Remarks[0]["HandledByUserName"]}");
+            Sql("DELETE FROM t..SyncApprovalRemarksLinks");
+            Sync();
+            Assert.Equal("Too long|Lunch", Query<string>("SELECT GROUP_CONCAT(Message ORDER BY Id SEPARATOR '|') FROM t..ApprovalRemarks"));
         }
 
         [Fact]
-        public void AHandledRemarkWithoutALinkStopsThatHandler()
+        public void AHandledRemarkIsPostedToItsWebIdAndOneThatFailsIsSentAgain()
         {
-            Sql("INSERT INTO t.WorkPlan.ApprovalRemarks (RowId, CreatedDateTime, LastEdit) VALUES (1, NOW(), NOW()); UPDATE t.WorkPlan.ApprovalRemarks SET HandledByUserId = 3");
+            // Remark 1 links to a web remark that is gone, remark 2 has no link, remark 3 comes from the web.
+            Sql("INSERT INTO t.WorkPlan.ApprovalRemarks (RowId, CreatedDateTime, LastEdit) VALUES (1, NOW(), NOW()), (1, NOW(), NOW());" +
+                "INSERT INTO t..SyncApprovalRemarksLinks VALUES (1, 99)");
+            AddOverHttp("remarks", new { RowId = 4, Message = "Too long" });
+            Sync();
+            Sql("UPDATE t.WorkPlan.ApprovalRemarks SET HandledByUserId = 3, HandledByUserName = 'Ola'");
+            Sync();
 
-            var error = Assert.Throws<AggregateException>(() => Sync());
-            Assert.Equal("External ID mapping not found for ApprovalRemark with ID 1.", error.InnerException.Message);
+            Assert.Equal("3 Ola", $"{WebStandIn.Remarks[0]["HandledByUserId"]} {WebStandIn.Remarks[0]["HandledByUserName"]}");
+            Assert.Equal(new DateTime(1970, 1, 1), Tracker.GetLastSynced("RemarksHandled"));
         }
 
         [Fact]

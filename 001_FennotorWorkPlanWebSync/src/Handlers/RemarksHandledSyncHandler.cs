@@ -64,33 +64,35 @@ namespace Fennotor.WorkPlan.WebSync.Handlers
                     .ToList();
             }
 
+            // Once a change fails, the tracker stays before it, so that it is sent again on the next run.
+            var failed = false;
             foreach (var change in changes)
             {
                 var remarkId = change.RecordId;
                 var changeDateTime = change.ChangedDateTime;
 
-                int externalId;
-
-                // Get external ID
-                using (var context = this.webSyncContextFactory.CreateWebSyncContext())
-                {
-                    var link = context.SyncApprovalRemarksLinks.Where(lnk => lnk.ApprovalRemarkId == remarkId).SingleOrDefault();
-
-                    if (link == null)
-                    {
-                        throw new Exception(string.Format("External ID mapping not found for ApprovalRemark with ID {0}.", remarkId));    
-                    }
-
-                    externalId = link.ExternalId;
-                }
-
-                if (this.cancellationToken.IsCancellationRequested)
-                {
-                    return;
-                }
-
                 try
                 {
+                    int externalId;
+
+                    // Get external ID
+                    using (var context = this.webSyncContextFactory.CreateWebSyncContext())
+                    {
+                        var link = context.SyncApprovalRemarksLinks.Where(lnk => lnk.ApprovalRemarkId == remarkId).SingleOrDefault();
+
+                        if (link == null)
+                        {
+                            throw new Exception(string.Format("External ID mapping not found for ApprovalRemark with ID {0}.", remarkId));    
+                        }
+
+                        externalId = link.ExternalId;
+                    }
+
+                    if (this.cancellationToken.IsCancellationRequested)
+                    {
+                        return;
+                    }
+
                     var model = new RemarkApiModel { Id = remarkId };
 
                     using (var workPlanContext = this.workPlanDbContextFactory.CreateUniTDbContext())
@@ -124,13 +126,17 @@ namespace Fennotor.WorkPlan.WebSync.Handlers
                     }
 
                     // Save synctracker dateTime
-                    this.syncTrackerService.SetLastSynced(SyncTrackerRegister, changeDateTime);
+                    if (!failed)
+                    {
+                        this.syncTrackerService.SetLastSynced(SyncTrackerRegister, changeDateTime);
+                    }
 
                     // Report status
                     statusReporter.ReportSuccess();
                 }
                 catch
                 {
+                    failed = true;
                     statusReporter.ReportFailure();
                 }
             }

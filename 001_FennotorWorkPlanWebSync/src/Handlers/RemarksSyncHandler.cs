@@ -1,4 +1,5 @@
 using System;
+using System.Transactions;
 using Fennotor.WorkPlan.Data.EFModels.WorkPlan;
 using Fennotor.WorkPlan.Web.Sync.ApiModels;
 using Fennotor.WorkPlan.WebSync.Data;
@@ -83,34 +84,40 @@ namespace Fennotor.WorkPlan.WebSync.Handlers
                 {
                     int approvalId;
 
-                    // Create new ApprovalRemark
-                    using (var workPlanContext = this.workPlanDbContextFactory.CreateUniTDbContext())
+                    // The remark and its external ID mapping are saved together or not at all
+                    using (var scope = new TransactionScope())
                     {
-                        var newApprovalRemark = workPlanContext.ApprovalRemarks.Create();
+                        // Create new ApprovalRemark
+                        using (var workPlanContext = this.workPlanDbContextFactory.CreateUniTDbContext())
+                        {
+                            var newApprovalRemark = workPlanContext.ApprovalRemarks.Create();
 
-                        newApprovalRemark.LastEdit = DateTime.UtcNow;
-                        newApprovalRemark.RowId = remark.RowId;
-                        newApprovalRemark.Message = remark.Message;
-                        newApprovalRemark.CreatedByEmployeeRef = remark.CreatedByEmployeeRef;
-                        newApprovalRemark.CreatedDateTime = remark.CreatedDateTime;
-                        newApprovalRemark.FromTime = remark.FromTime == null ? (DateTime?)null : remark.FromTime.Value.ToUniversalTime();
-                        newApprovalRemark.ToTime = remark.ToTime == null ? (DateTime?)null : remark.ToTime.Value.ToUniversalTime();
+                            newApprovalRemark.LastEdit = DateTime.UtcNow;
+                            newApprovalRemark.RowId = remark.RowId;
+                            newApprovalRemark.Message = remark.Message;
+                            newApprovalRemark.CreatedByEmployeeRef = remark.CreatedByEmployeeRef;
+                            newApprovalRemark.CreatedDateTime = remark.CreatedDateTime;
+                            newApprovalRemark.FromTime = remark.FromTime == null ? (DateTime?)null : remark.FromTime.Value.ToUniversalTime();
+                            newApprovalRemark.ToTime = remark.ToTime == null ? (DateTime?)null : remark.ToTime.Value.ToUniversalTime();
 
-                        workPlanContext.ApprovalRemarks.Add(newApprovalRemark);
-                        workPlanContext.SaveChanges();
+                            workPlanContext.ApprovalRemarks.Add(newApprovalRemark);
+                            workPlanContext.SaveChanges();
 
-                        approvalId = newApprovalRemark.Id;
-                    }
+                            approvalId = newApprovalRemark.Id;
+                        }
 
-                    // Save external ID mapping
-                    using (var context = this.webSyncContextFactory.CreateWebSyncContext())
-                    {
-                        var link = context.SyncApprovalRemarksLinks.Create();
-                        link.ApprovalRemarkId = approvalId;
-                        link.ExternalId = remark.Id;
+                        // Save external ID mapping
+                        using (var context = this.webSyncContextFactory.CreateWebSyncContext())
+                        {
+                            var link = context.SyncApprovalRemarksLinks.Create();
+                            link.ApprovalRemarkId = approvalId;
+                            link.ExternalId = remark.Id;
 
-                        context.SyncApprovalRemarksLinks.Add(link);
-                        context.SaveChanges();
+                            context.SyncApprovalRemarksLinks.Add(link);
+                            context.SaveChanges();
+                        }
+
+                        scope.Complete();
                     }
 
                     // Save synctracker dateTime
@@ -121,7 +128,9 @@ namespace Fennotor.WorkPlan.WebSync.Handlers
                 }
                 catch (Exception)
                 {
+                    // Stop here, so the tracker stays before the failed remark and the next run fetches it again.
                     statusReporter.ReportFailure();
+                    return;
                 }
             }
         }
