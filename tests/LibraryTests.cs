@@ -52,7 +52,7 @@ namespace Fennotor.WorkPlan.WebSync.Tests
         public async Task HandlersRunAfterTheHandlersTheyDependOn()
         {
             var order = new List<Type>();
-            await new SyncHandlerAsyncRunner(type => new Recorder(() => order.Add(type)), new SyncStatusTracker())
+            await new SyncHandlerAsyncRunner(type => new Recorder(() => { lock (order) { order.Add(type); } }), new SyncStatusTracker())
                 .RunHandlers(SyncManager.SupportedSyncHandlerTypes);
 
             Assert.Equal(9, order.Count);

@@ -49,17 +49,19 @@ namespace Fennotor.WorkPlan.WebSync
                 dependencyTasks.Add(handlerTask);
             }
 
+            // Handlers are made one at a time; each one's Sync runs on the thread pool, in parallel with the others.
+            var syncHandler = handlerFactory(handler);
+
             async Task ResolvedTask()
             {
                 await Task.WhenAll(dependencyTasks.ToArray());
-                var syncHandler = handlerFactory(handler);
                 using (var syncHandlerTracker = syncStatusTracker.StartHandler(handler.Name))
                 {
                     syncHandler.Sync(syncHandlerTracker);
                 }
             }
 
-            var task = ResolvedTask();
+            var task = Task.Run(() => ResolvedTask());
             resolved.Add(handler, task);
             unresolved.Remove(handler);
             return task;
