@@ -60,7 +60,6 @@ namespace Fennotor.WorkPlan.WebSync.Services
                 }
 
                 statusText = response.GetStatusText();
-                // A record the web does not hold answers 404: it is gone, as the delete asks.
                 return response.ResponseStatus == ResponseStatus.Completed && response.StatusCode == HttpStatusCode.OK;
             }
 
