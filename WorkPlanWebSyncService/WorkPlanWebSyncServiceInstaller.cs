@@ -16,8 +16,8 @@ namespace WorkPlanWebSyncService
             processInstaller.Username = null;
             processInstaller.Password = null;
 
-            serviceInstaller.ServiceName = "WorkPlanWebSyncService";
-            serviceInstaller.DisplayName = "Fennotor Timeplanlegger Websynkronisering";
+            serviceInstaller.ServiceName = WorkPlanWebSyncService.DefaultServiceName;
+            serviceInstaller.DisplayName = WorkPlanWebSyncService.DefaultDisplayName;
             serviceInstaller.StartType = ServiceStartMode.Automatic;
 
             Installers.Add(processInstaller);
