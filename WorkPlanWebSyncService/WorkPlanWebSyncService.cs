@@ -9,7 +9,6 @@ using System.Diagnostics;
 using System.ServiceProcess;
 using System.Threading;
 using System.Threading.Tasks;
-using Fennotor.WorkPlan.WebSync.Configuration;
 
 namespace WorkPlanWebSyncService
 {
@@ -24,8 +23,6 @@ namespace WorkPlanWebSyncService
         /// it.
         /// </summary>
         private readonly ManualResetEvent isRunningEvent = new ManualResetEvent(true);
-
-        private readonly IConfigurationSource configurationSource;
 
         private Task serviceTask = null;
 
