@@ -27,9 +27,8 @@ namespace Fennotor.WorkPlan.WebSync
             unresolved.Add(handler);
 
             var dependsOn = handler.GetCustomAttributes()
-                .Where(a => a is DependsOnAttribute)
-                .Select(a => new {Attrib = a, DependsOn = a as DependsOnAttribute})
-                .Select(a => a.DependsOn.DependsOnType).ToList();
+                .OfType<DependsOnAttribute>()
+                .Select(a => a.DependsOnType).ToList();
 
             List<Task> dependencyTasks = new List<Task>();
             foreach (var dependency in dependsOn)

@@ -21,7 +21,7 @@ namespace Fennotor.WorkPlan.WebSync
 
         public string[] GetActiveHandlerNames()
         {
-            return handlerTrackers.Keys.Select(name => name).ToArray();
+            return handlerTrackers.Keys.ToArray();
         }
 
         public class SyncHandlerStatusTracker : ISyncHandlerStatusReporter, IDisposable

@@ -109,7 +109,7 @@ namespace Fennotor.WorkPlan.WebSync.Handlers
                     }
 
                     // Post changes to server
-                    var request = new RestRequest(string.Format("{0}", externalId), Method.POST);
+                    var request = new RestRequest(externalId.ToString(), Method.POST);
                     request.RequestFormat = DataFormat.Json;
                     request.AddBody(model);
 
