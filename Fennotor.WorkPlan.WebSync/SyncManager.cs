@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Fennotor.WorkPlan.WebSync.Data;
 using Fennotor.WorkPlan.WebSync.Factories;
-using Fennotor.WorkPlan.WebSync.Handlers;
 using Fennotor.WorkPlan.WebSync.Services;
 using SimpleInjector;
 

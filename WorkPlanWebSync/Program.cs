@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Security;
 using System.Threading;
 using Fennotor.Connections;
 using Fennotor.Connections.Uni;

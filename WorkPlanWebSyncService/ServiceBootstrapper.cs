@@ -1,10 +1,8 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Fennotor.Connections.Uni;
 using Fennotor.WorkPlan.WebSync;
 using Fennotor.WorkPlan.WebSync.Configuration;
-using Fennotor.WorkPlan.WebSync.Data;
 using SimpleInjector;
 
 namespace WorkPlanWebSyncService

@@ -1,9 +1,7 @@
 using System;
 using System.Transactions;
-using Fennotor.WorkPlan.Data.EFModels.WorkPlan;
 using Fennotor.WorkPlan.Web.Sync.ApiModels;
 using Fennotor.WorkPlan.WebSync.Data;
-using Fennotor.WorkPlan.WebSync.Data.Models;
 using Fennotor.WorkPlan.WebSync.Exceptions;
 using Fennotor.WorkPlan.WebSync.Extensions;
 using Fennotor.WorkPlan.WebSync.Factories;

@@ -1,4 +1,3 @@
-using System.Dynamic;
 using System.Linq;
 using Dapper;
 using Fennotor.WorkPlan.WebSync.Data;
